@@ -1,0 +1,28 @@
+using System;
+using System.Windows.Forms;
+
+namespace ImportData
+{
+    /// <summary>
+    /// The "please wait" dialog shown on its own thread while an import runs. The import sets
+    /// IsWorkDone from the UI thread; the dialog's timer sees it and closes the dialog.
+    /// </summary>
+    public partial class FormProgress : Form
+    {
+        public static volatile bool IsWorkDone;
+
+        public FormProgress()
+        {
+            InitializeComponent();
+        }
+
+        private void tmrWorkDone_Tick(object sender, EventArgs e)
+        {
+            if (IsWorkDone)
+            {
+                tmrWorkDone.Stop();
+                Close();
+            }
+        }
+    }
+}
