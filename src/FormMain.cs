@@ -628,8 +628,8 @@ namespace ImportData
                     sqlCommandTable.Parameters["@FName"].Value = dr["LNAME"].ToString();
                     sqlCommandTable.Parameters["@Surname"].Value = dr["LSALU"].ToString();
                     sqlCommandTable.Parameters["@Salutation"].Value = "<FIRST NAME>";
-                    sqlCommandTable.Parameters["@AddressL1"].Value = dr["LADD1"].ToString()+dr["LADD2"].ToString();
-                    sqlCommandTable.Parameters["@AddressL2"].Value = dr["LADD3"].ToString() + dr["LADD4"].ToString();
+                    sqlCommandTable.Parameters["@AddressL1"].Value = dr["LADD1"].ToString() + " " + dr["LADD2"].ToString();
+                    sqlCommandTable.Parameters["@AddressL2"].Value = dr["LADD3"].ToString() + " " + dr["LADD4"].ToString();
                     sqlCommandTable.Parameters["@Postcode"].Value = dr["LPSTCD"].ToString();
                     sqlCommandTable.Parameters["@MobTel"].Value = dr["LTELMOBL"].ToString();
                     sqlCommandTable.Parameters["@ContactNumber"].Value = "1";
@@ -1136,7 +1136,7 @@ namespace ImportData
 
                     // Maintenance links are written whether or not the property insert above
                     // succeeded. The owner reference comes from the PLCODE mapping; if no owner
-                    // matches, leasor is null.
+                    // matches, it is written as NULL.
                     if (PCONELECT1 != null)
                     {
                         oSQLComand.Parameters["@ID"].Value = Guid.NewGuid().ToString();
@@ -1164,7 +1164,7 @@ namespace ImportData
                         {
                             leasor = foundprow[0]["newid"].ToString();
                         }
-                        oSQLComand.Parameters["@OwnerRefNo"].Value = leasor;
+                        oSQLComand.Parameters["@OwnerRefNo"].Value = (object)leasor ?? DBNull.Value;
                         oSQLComand.Parameters["@CompanyName"].Value = legalName;
                         oSQLComand.Parameters["@Trade"].Value = trade;
                         oSQLComand.Parameters["@CreatedBy"].Value = "HLS Importer";
@@ -1206,7 +1206,7 @@ namespace ImportData
                         {
                             leasor = foundprow[0]["newid"].ToString();
                         }
-                        oSQLComand.Parameters["@OwnerRefNo"].Value = leasor;
+                        oSQLComand.Parameters["@OwnerRefNo"].Value = (object)leasor ?? DBNull.Value;
                         oSQLComand.Parameters["@CompanyName"].Value = legalName;
                         oSQLComand.Parameters["@Trade"].Value = trade;
                         oSQLComand.Parameters["@CreatedBy"].Value = "HLS Importer";
@@ -1247,7 +1247,7 @@ namespace ImportData
                         {
                             leasor = foundprow[0]["newid"].ToString();
                         }
-                        oSQLComand.Parameters["@OwnerRefNo"].Value = leasor;
+                        oSQLComand.Parameters["@OwnerRefNo"].Value = (object)leasor ?? DBNull.Value;
                         oSQLComand.Parameters["@CompanyName"].Value = legalName;
                         oSQLComand.Parameters["@Trade"].Value = trade;
                         oSQLComand.Parameters["@CreatedBy"].Value = "HLS Importer";
@@ -1289,7 +1289,7 @@ namespace ImportData
                         {
                             leasor = foundprow[0]["newid"].ToString();
                         }
-                        oSQLComand.Parameters["@OwnerRefNo"].Value = leasor;
+                        oSQLComand.Parameters["@OwnerRefNo"].Value = (object)leasor ?? DBNull.Value;
                         oSQLComand.Parameters["@CompanyName"].Value = legalName;
                         oSQLComand.Parameters["@Trade"].Value = trade;
                         oSQLComand.Parameters["@CreatedBy"].Value = "HLS Importer";

@@ -648,10 +648,8 @@ namespace ImportData
                 cmdsave.Parameters["@FName"].Value =  row["LNAME"].ToString();
                 cmdsave.Parameters["@Surname"].Value = row["LSALU"].ToString();
                 cmdsave.Parameters["@Salutation"].Value = "<FIRST NAME>";
-                // The owner address parts are joined with no separator between them. The
-                // holiday-maker, contractor and property addresses put a space between parts.
-                cmdsave.Parameters["@AddressL1"].Value = row["LADD1"].ToString() + row["LADD2"].ToString();
-                cmdsave.Parameters["@AddressL2"].Value = row["LADD3"].ToString() + row["LADD4"].ToString();
+                cmdsave.Parameters["@AddressL1"].Value = row["LADD1"].ToString() + " " + row["LADD2"].ToString();
+                cmdsave.Parameters["@AddressL2"].Value = row["LADD3"].ToString() + " " + row["LADD4"].ToString();
                 cmdsave.Parameters["@Postcode"].Value = row["LPSTCD"].ToString();
                 cmdsave.Parameters["@MobTel"].Value = row["LTELMOBL"].ToString();
                 // ContactNumber is a fixed "1" rather than a value from the source row.
@@ -1182,14 +1180,13 @@ namespace ImportData
                         CCode1Trade = foundRows[0]["Trade"].ToString();
                     }
                     // The owner is found by PLCODE in the owner mapping. An owner that does not
-                    // resolve keeps the value from the previous link in this same row. For the
-                    // first link in the row, that value is null.
+                    // resolve is written as NULL.
                     foundRows = tmptblLAND_INF.Select("oldid='" + row["PLCODE"].ToString() + "'");
                     if (foundRows.Length > 0)
                     {
                         OwnerRefNo = foundRows[0]["newid"].ToString();
                     }
-                    cmdsave2.Parameters["@OwnerRefNo"].Value = OwnerRefNo;
+                    cmdsave2.Parameters["@OwnerRefNo"].Value = (object)OwnerRefNo ?? DBNull.Value;
 
                     cmdsave2.Parameters["@CompanyName"].Value = CCode1CompanyName;
                     cmdsave2.Parameters["@Trade"].Value = CCode1Trade;
@@ -1228,7 +1225,7 @@ namespace ImportData
                     {
                         OwnerRefNo = foundRows[0]["newid"].ToString();
                     }
-                    cmdsave2.Parameters["@OwnerRefNo"].Value = OwnerRefNo;
+                    cmdsave2.Parameters["@OwnerRefNo"].Value = (object)OwnerRefNo ?? DBNull.Value;
 
                     cmdsave2.Parameters["@CompanyName"].Value = CCode1CompanyName;
                     cmdsave2.Parameters["@Trade"].Value = CCode1Trade;
@@ -1265,7 +1262,7 @@ namespace ImportData
                     {
                         OwnerRefNo = foundRows[0]["newid"].ToString();
                     }
-                    cmdsave2.Parameters["@OwnerRefNo"].Value = OwnerRefNo;
+                    cmdsave2.Parameters["@OwnerRefNo"].Value = (object)OwnerRefNo ?? DBNull.Value;
                     cmdsave2.Parameters["@CompanyName"].Value = CCode1CompanyName;
                     cmdsave2.Parameters["@Trade"].Value = CCode1Trade;
                     cmdsave2.Parameters["@CreatedBy"].Value = "HLS Importer";
@@ -1301,7 +1298,7 @@ namespace ImportData
                     {
                         OwnerRefNo = foundRows[0]["newid"].ToString();
                     }
-                    cmdsave2.Parameters["@OwnerRefNo"].Value = OwnerRefNo;
+                    cmdsave2.Parameters["@OwnerRefNo"].Value = (object)OwnerRefNo ?? DBNull.Value;
                     cmdsave2.Parameters["@CompanyName"].Value = CCode1CompanyName;
                     cmdsave2.Parameters["@Trade"].Value = CCode1Trade;
                     cmdsave2.Parameters["@CreatedBy"].Value = "HLS Importer";
@@ -1512,7 +1509,7 @@ namespace ImportData
                 }
                 catch
                 {
-                    string temp4 = LogText + "Event Time:" + row["DATE"].ToString() + "\tEvent Type:" + row["EVENT"].ToString()+ "\r\n";
+                    string temp4 = "Event Time:" + row["DATE"].ToString() + "\tEvent Type:" + row["EVENT"].ToString()+ "\r\n";
                     errorname += temp4 + "\r\n";
                     this.ErrorOccured = true;
                     temprownr2++;
@@ -1580,7 +1577,7 @@ namespace ImportData
                 }
                 catch
                 {
-                    string temp4 = LogText + "Event Time:" + row["DATE"].ToString() + "\tEvent Type:" + row["EVENT"].ToString() + "\r\n";
+                    string temp4 = "Event Time:" + row["DATE"].ToString() + "\tEvent Type:" + row["EVENT"].ToString() + "\r\n";
                     errorname += temp4 + "\r\n";
                     this.ErrorOccured = true;
                     temprownr2++;
@@ -1823,9 +1820,6 @@ namespace ImportData
         private void btnImport_Click(object sender, EventArgs e)
         {
             ErrorOccured = false;
-            // This runs before the file check, so a price band may be looked up or created even
-            // when no file has been chosen.
-            this.tempPriceBandsID = GetPriceBandID();
 
             if (txtBrowseFilePath.Text == "")
             {
@@ -1841,7 +1835,9 @@ namespace ImportData
                 thread.Start();
                 StepOne = TestAccessConnection();
                 if (StepOne == true)
-                {                  
+                {
+                    // One price band is fetched or created once the file checks have passed.
+                    this.tempPriceBandsID = GetPriceBandID();
                     if (rdbHolidayMaker.Checked == true)
                     {
                         StepOne = tblTENANTSValidation();
