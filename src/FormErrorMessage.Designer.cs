@@ -43,7 +43,7 @@ namespace ImportData
             this.txtLog.ReadOnly = true;
             this.txtLog.ScrollBars = System.Windows.Forms.ScrollBars.Both;
             this.txtLog.Size = new System.Drawing.Size(460, 300);
-            this.txtLog.TabIndex = 0;
+            this.txtLog.TabIndex = 1;
             this.txtLog.WordWrap = false;
             // 
             // btnClose
@@ -55,7 +55,7 @@ namespace ImportData
             this.btnClose.Location = new System.Drawing.Point(394, 320);
             this.btnClose.Name = "btnClose";
             this.btnClose.Size = new System.Drawing.Size(78, 26);
-            this.btnClose.TabIndex = 1;
+            this.btnClose.TabIndex = 0;
             this.btnClose.Text = "&Close";
             this.btnClose.UseVisualStyleBackColor = true;
             this.btnClose.Click += new System.EventHandler(this.btnClose_Click);

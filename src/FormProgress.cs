@@ -5,7 +5,8 @@ namespace ImportData
 {
     /// <summary>
     /// The "please wait" dialog shown on its own thread while an import runs. The import sets
-    /// IsWorkDone from the UI thread; the dialog's timer sees it and closes the dialog.
+    /// IsWorkDone from the UI thread; the dialog's timer sees it and closes the dialog, trying at
+    /// every tick, since a message box the import shows meanwhile can hold the close back.
     /// </summary>
     public partial class FormProgress : Form
     {
@@ -20,7 +21,6 @@ namespace ImportData
         {
             if (IsWorkDone)
             {
-                tmrWorkDone.Stop();
                 Close();
             }
         }
