@@ -114,10 +114,7 @@ namespace SqlServerStandIn
             foreach (string part in SplitTop(sql, ';'))
             {
                 string s = StripComments(part);
-                if (s.Length == 0) continue;
-                Match m = Regex.Match(s, @"^EXEC(?:UTE)?\s+([\w\.\[\]]+)\s*(.*)$", RX);
-                if (m.Success) Procedure(m.Groups[1].Value, ExecArgs(m.Groups[2].Value, ps), res);
-                else Statement(s, ps, paramQuery, res);
+                if (s.Length > 0) Statement(s, ps, paramQuery, res);
             }
         }
 
@@ -151,8 +148,8 @@ namespace SqlServerStandIn
             }
         }
 
-        // Binds the call's arguments (by name, case-insensitive, or by position) to the declared
-        // parameters and runs the body's statements with them.
+        // Binds the call's arguments by name, case-insensitive, to the declared parameters and
+        // runs the body's statements with them.
         void Procedure(string callName, List<Param> args, List<Result> res)
         {
             string[] proc = FindProcedure(Unbracket(callName));
@@ -160,22 +157,14 @@ namespace SqlServerStandIn
             var decls = new List<Param>();
             foreach (string d in SplitTop(proc[1], ','))
             {
-                Match m = Regex.Match(d.Trim(), @"^(@\w+)\s+(.*?)(?:\s*=\s*(.*?))?(?:\s+OUT(?:PUT)?)?$", RX);
-                if (!m.Success) continue;
-                var p = new Param { Name = m.Groups[1].Value, Decl = m.Groups[2].Value.Trim(), Default = !m.Groups[3].Success };
-                if (m.Groups[3].Success) p.Value = Literal(m.Groups[3].Value, null, out p.Type);
-                decls.Add(p);
+                Match m = Regex.Match(d.Trim(), @"^(@\w+)\s+(.*)$", RX);
+                if (m.Success) decls.Add(new Param { Name = m.Groups[1].Value, Decl = m.Groups[2].Value.Trim(), Default = true });
             }
-            int pos = 0;
             foreach (Param a in args)
             {
-                string an = a.Name.StartsWith("@") || a.Name == "" ? a.Name : "@" + a.Name;
-                Param d = an == "" ? (pos < decls.Count ? decls[pos] : null)
-                                   : decls.FirstOrDefault(x => x.Name.Equals(an, StringComparison.OrdinalIgnoreCase));
-                pos++;
-                if (d == null) throw new SqlError(an == "" ? 8144 : 8145, 16, an == ""
-                    ? "Procedure or function " + proc[0] + " has too many arguments specified."
-                    : an + " is not a parameter for procedure " + proc[0] + ".");
+                string an = a.Name.StartsWith("@") ? a.Name : "@" + a.Name;
+                Param d = decls.FirstOrDefault(x => x.Name.Equals(an, StringComparison.OrdinalIgnoreCase));
+                if (d == null) throw new SqlError(8145, 16, an + " is not a parameter for procedure " + proc[0] + ".");
                 if (!a.Default) { d.Value = a.Value; d.Type = a.Type; d.Default = false; }
             }
             Param missing = decls.FirstOrDefault(d => d.Default);
@@ -187,38 +176,6 @@ namespace SqlServerStandIn
                     if (StripComments(part).Length > 0) Statement(StripComments(part), decls, null, res);
             }
             catch (SqlError e) { e.Procedure = proc[0]; throw; }
-        }
-
-        // EXEC arguments: "@p = literal" or a positional literal; a literal may be a request parameter.
-        static List<Param> ExecArgs(string text, List<Param> ps)
-        {
-            var list = new List<Param>();
-            foreach (string raw in SplitTop(text, ','))
-            {
-                string t = Regex.Replace(raw.Trim(), @"\s+OUT(PUT)?$", "", RX);
-                if (t.Length == 0) continue;
-                Match m = Regex.Match(t, @"^(@\w+)\s*=\s*(.*)$", RX);
-                var p = new Param { Name = m.Success ? m.Groups[1].Value : "" };
-                p.Value = Literal(m.Success ? m.Groups[2].Value : t, ps, out p.Type);
-                list.Add(p);
-            }
-            return list;
-        }
-
-        static object Literal(string text, List<Param> ps, out string type)
-        {
-            string t = text.Trim();
-            type = "nvarchar";
-            if (t.StartsWith("N'", StringComparison.OrdinalIgnoreCase)) t = t.Substring(1);
-            if (t.Length >= 2 && t[0] == '\'' && t[t.Length - 1] == '\'') return t.Substring(1, t.Length - 2).Replace("''", "'");
-            if (t.Equals("NULL", StringComparison.OrdinalIgnoreCase)) return null;
-            long l; double d;
-            if (long.TryParse(t, NumberStyles.Integer, Inv, out l)) { type = "int"; return l; }
-            if (double.TryParse(t, NumberStyles.Float, Inv, out d)) { type = "float"; return d; }
-            Param p = t.StartsWith("@") && ps != null ? ps.FirstOrDefault(x => x.Name.Equals(t, StringComparison.OrdinalIgnoreCase)) : null;
-            if (p != null) { type = p.Type; return p.Value; }
-            if (t.StartsWith("@")) throw new SqlError(137, 15, "Must declare the scalar variable \"" + t + "\".");
-            throw new SqlError(102, 15, "Incorrect syntax near '" + t + "'.");
         }
 
         // ---- one statement ----
