@@ -139,14 +139,12 @@ public class OleDbCommand
         this.connection = connection;
     }
 
-    // The rows are read at once, so closing the connection afterwards is safe.
+    // The forms open a reader only to learn that the query runs (the table is there), so the
+    // query runs here, and the reader keeps nothing: closing the connection afterwards is safe.
     public OleDbDataReader ExecuteReader()
     {
-        return new OleDbDataReader(connection.Run(commandText, command => {
-            var table = new DataTable();
-            using (var adapter = new SqliteDataAdapter(command)) adapter.Fill(table);
-            return table;
-        }));
+        connection.Run(commandText, command => { command.ExecuteReader().Dispose(); return 0; });
+        return new OleDbDataReader();
     }
 
     internal int Fill(Func<SqliteCommand, int> fill)
@@ -160,12 +158,7 @@ public class OleDbCommand
 
 public class OleDbDataReader
 {
-    readonly DataTableReader reader;
-    internal OleDbDataReader(DataTable table) { reader = new DataTableReader(table); }
-    public bool HasRows { get { return reader.HasRows; } }
-    public bool Read() { return reader.Read(); }
-    public object this[int ordinal] { get { return reader[ordinal]; } }
-    public object this[string name] { get { return reader[name]; } }
+    internal OleDbDataReader() { }
 }
 
 // DbDataAdapter gives Fill's semantics: new or existing table, a repeated column named X1.
