@@ -29,18 +29,8 @@ namespace ImportData
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.lblWait = new System.Windows.Forms.Label();
             this.tmrWorkDone = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
-            // 
-            // lblWait
-            // 
-            this.lblWait.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.lblWait.Font = new System.Drawing.Font("Tahoma", 9.75F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.lblWait.Name = "lblWait";
-            this.lblWait.TabIndex = 0;
-            this.lblWait.Text = "Importing, please wait...";
-            this.lblWait.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
             // tmrWorkDone
             // 
@@ -51,21 +41,20 @@ namespace ImportData
             // FormProgress
             // 
             this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(230)))), ((int)(((byte)(210)))), ((int)(((byte)(200)))));
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.ClientSize = new System.Drawing.Size(300, 80);
             this.ControlBox = false;
-            this.Controls.Add(this.lblWait);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "FormProgress";
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text = "Holiday Manager : Database Importer";
+            this.Text = "Importing, please wait...";
             this.ResumeLayout(false);
 
         }
 
         #endregion
 
-        private System.Windows.Forms.Label lblWait;
         private System.Windows.Forms.Timer tmrWorkDone;
     }
 }
