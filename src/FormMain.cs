@@ -1832,7 +1832,6 @@ namespace ImportData
         private static void ShowProgress()
         {
             FormProgress frmProgress = new FormProgress();
-            FormProgress.IsWorkDone = false;
             frmProgress.ShowDialog();
         }
         /// <summary>
@@ -1857,6 +1856,7 @@ namespace ImportData
                ThreadStart thStartShowProgress = new ThreadStart(ShowProgress);
 
                Thread th = new Thread(thStartShowProgress);
+               FormProgress.IsWorkDone = false;
                th.Start();
 
                retVal = TestAccessConnection();

@@ -1808,13 +1808,13 @@ namespace ImportData
             }
         }
         /// <summary>
-        /// This runs on its own thread and blocks in ShowDialog. IsWorkDone is reset before the
-        /// dialog opens so that a flag left over from an earlier run does not apply.
+        /// This runs on its own thread and blocks in ShowDialog. btnImport_Click resets IsWorkDone
+        /// before it starts this thread, so that neither a flag left over from an earlier run nor a
+        /// reset after a check that already failed applies.
         /// </summary>
         static void ShowProgress()
         {
             FormProgress form = new FormProgress();
-            FormProgress.IsWorkDone = false;
             form.ShowDialog();
         }
         private void btnImport_Click(object sender, EventArgs e)
@@ -1832,6 +1832,7 @@ namespace ImportData
                 // The import itself runs on the UI thread. The progress form gets a separate
                 // thread so that it can be shown while this handler blocks.
                 Thread thread = new Thread(start);
+                FormProgress.IsWorkDone = false;
                 thread.Start();
                 StepOne = TestAccessConnection();
                 if (StepOne == true)
