@@ -33,7 +33,7 @@ namespace ImportData
 
         BindingSource tblCONTRACTbindingsource = new BindingSource();
         BindingSource tblLAND_INFbindingsource = new BindingSource();
-        string connectionforsql = "Data Source=.\\HPLSQLSRV;Initial Catalog=HPLDB;Persist Security Info=True;User ID=sa;Password=<password>"; 
+        string connectionforsql = Properties.Settings.Default.HPLDBConnectionString;
         public FormMain()
         {
             InitializeComponent();
@@ -204,7 +204,7 @@ namespace ImportData
             tenantsConnection.Close();
 
             LogText += "\r\nHoliday Makers:\r\n";
-            string insertIntotblTenant = "INSERT INTO tblHolidayMakers(RefNo,Title,FName,Surname,Salutation,AddressL1,AddressL2,Postcode,DayTel,EveTel,MobTel ,DefaultEmail,Status,Notes,CreatedBy,CreatedDate) VALUEs(@RefNo,@Title,@FName,@Surname,@Salutation,@AddressL1,@AddressL2,@Postcode,@DayTel,@EveTel,@MobTel,@DefaultEmail,@Status,@Notes,@CreatedBy,@CreatedDate)";
+            string insertIntotblTenant = "INSERT INTO tblHolidayMakers(RefNo,Title,FName,Surname,Salutation,AddressL1,AddressL2,Postcode,DayTel,EveTel,MobTel ,Email1,DefaultEmail,Status,Notes,CreatedBy,CreatedDate) VALUEs(@RefNo,@Title,@FName,@Surname,@Salutation,@AddressL1,@AddressL2,@Postcode,@DayTel,@EveTel,@MobTel,@Email1,@DefaultEmail,@Status,@Notes,@CreatedBy,@CreatedDate)";
 
             SqlConnection sqlConnection = new SqlConnection(connectionforsql);
             SqlCommand sqlCommandTentants = new SqlCommand(insertIntotblTenant, sqlConnection);
@@ -218,7 +218,7 @@ namespace ImportData
             sqlCommandTentants.Parameters.Add("@AddressL2", SqlDbType.VarChar, 200);
             sqlCommandTentants.Parameters.Add("@Postcode", SqlDbType.VarChar, 8);
             sqlCommandTentants.Parameters.Add("@DayTel", SqlDbType.VarChar, 200);
-            sqlCommandTentants.Parameters.Add("@EveTel", SqlDbType.VarChar, 8);
+            sqlCommandTentants.Parameters.Add("@EveTel", SqlDbType.VarChar, 50);
             sqlCommandTentants.Parameters.Add("@MobTel", SqlDbType.VarChar, 50);
             sqlCommandTentants.Parameters.Add("@Email1", SqlDbType.VarChar, 50);
             sqlCommandTentants.Parameters.Add("@DefaultEmail", SqlDbType.VarChar, 50);
@@ -676,6 +676,7 @@ namespace ImportData
                         // in the log, and the owner insert below still runs.
                         try
                         {
+                            oSqlConnection.Close();
                             oSqlConnection.Open();
                             oSQLComand.ExecuteNonQuery();
                             oSqlConnection.Close();
@@ -710,6 +711,7 @@ namespace ImportData
                         oSQLComand.Parameters["@CreatedDate"].Value = DateTime.Now;
                         try
                         {
+                            oSqlConnection.Close();
                             oSqlConnection.Open();
                             oSQLComand.ExecuteNonQuery();
                             oSqlConnection.Close();
@@ -744,6 +746,7 @@ namespace ImportData
                         oSQLComand.Parameters["@CreatedDate"].Value = DateTime.Now;
                         try
                         {
+                            oSqlConnection.Close();
                             oSqlConnection.Open();
                             oSQLComand.ExecuteNonQuery();
                             oSqlConnection.Close();
@@ -778,6 +781,7 @@ namespace ImportData
                          oSQLComand.Parameters["@CreatedDate"].Value = DateTime.Now;
                          try
                          {
+                             oSqlConnection.Close();
                              oSqlConnection.Open();
                              oSQLComand.ExecuteNonQuery();
                              oSqlConnection.Close();
@@ -838,9 +842,7 @@ namespace ImportData
             MakePropertyTable();
             LoadtblEnumPropertyTypes();
 
-            // The WHERE clause on the joined key drops every property that has no Prop_INF2 row.
-            // In effect the LEFT JOIN acts as an inner join.
-            string selectQuery = "SELECT PROP_INF.PCODE,PROP_INF.PLCODE,PROP_INF.PropKind,PROP_INF.PCONELECT,PROP_INF.PCONGAS,PROP_INF.PCONWATER,PROP_INF.PCONSEW,PROP_INF.PropertyName,PROP_INF.PADD1,PROP_INF.PADD2,PROP_INF.PADD3,PROP_INF.PADD4,PROP_INF.Town,PROP_INF.District,PROP_INF.PPSTCD,PROP_INF.PSHORT,PROP_INF.PAVAIL,PROP_INF.PSTATUS,PROP_INF.PADDED,PROP_INF.mDIRECTIONS,PROP_INF.PCONELECT,PROP_INF.PCONGAS,PROP_INF.PCONWATER,PROP_INF.PCONSEW,Prop_INF2.AllowShortBreaksLow,Prop_INF2.MaxBedsLow,Prop_INF2.PriceBand,Prop_INF2.ETBRating,Prop_INF2.CleanerCode,Prop_INF2.CaretakerCode FROM PROP_INF LEFT JOIN Prop_INF2 ON PROP_INF.PCODE=Prop_INF2.PCODE where PROP_INF.PCODE=Prop_INF2.PCODE";
+            string selectQuery = "SELECT PROP_INF.PCODE,PROP_INF.PLCODE,PROP_INF.PropKind,PROP_INF.PCONELECT,PROP_INF.PCONGAS,PROP_INF.PCONWATER,PROP_INF.PCONSEW,PROP_INF.PropertyName,PROP_INF.PADD1,PROP_INF.PADD2,PROP_INF.PADD3,PROP_INF.PADD4,PROP_INF.Town,PROP_INF.District,PROP_INF.PPSTCD,PROP_INF.PSHORT,PROP_INF.PAVAIL,PROP_INF.PSTATUS,PROP_INF.PADDED,PROP_INF.mDIRECTIONS,PROP_INF.PCONELECT,PROP_INF.PCONGAS,PROP_INF.PCONWATER,PROP_INF.PCONSEW,Prop_INF2.AllowShortBreaksLow,Prop_INF2.MaxBedsLow,Prop_INF2.PriceBand,Prop_INF2.ETBRating,Prop_INF2.CleanerCode,Prop_INF2.CaretakerCode FROM PROP_INF LEFT JOIN Prop_INF2 ON PROP_INF.PCODE=Prop_INF2.PCODE";
             OleDbConnection cn = new OleDbConnection(ConnectionForAccess);
             cn.Open();
             OleDbDataAdapter myDataAdapter = new OleDbDataAdapter(selectQuery, cn);
@@ -1018,7 +1020,7 @@ namespace ImportData
                     DataRow[] foundTypes;
                      // The type is kept only when it matches a Description in
                      // tblEnumPropertyTypes. Empty and unknown kinds both become "Other".
-                     foundTypes = tblEnumPropertyTypes.Select("Description='" + pdr["PropKind"].ToString() + "'");
+                     foundTypes = tblEnumPropertyTypes.Select("Description='" + pdr["PropKind"].ToString().Replace("'", "''") + "'");
                      if (foundTypes.Length > 0)
                      {
                          sqlcommand22.Parameters["@PropertyType"].Value = pdr["PropKind"].ToString();
@@ -1031,9 +1033,9 @@ namespace ImportData
                      {
                          sqlcommand22.Parameters["@PropertyType"].Value = "Other";
                      }
-                    // Passed as text to an Int parameter. A non-numeric value makes the property
-                    // insert fail and land in the error list.
-                    sqlcommand22.Parameters["@Sleeps"].Value = pdr["MaxBedsLow"].ToString();
+                    // Passed as text to an Int parameter, NULL when there is none. A non-numeric value
+                    // makes the property insert fail and land in the error list.
+                    sqlcommand22.Parameters["@Sleeps"].Value = pdr["MaxBedsLow"].ToString() == "" ? (object)DBNull.Value : pdr["MaxBedsLow"].ToString();
                     // Only the exact text "True" sets short breaks. Any other value is stored as
                     // NULL.
                     if (pdr["AllowShortBreaksLow"].ToString() == "True")
@@ -1129,13 +1131,16 @@ namespace ImportData
                         errList = errList + errorData + "\r\n";
                         ErrorOccured = true;
                         errorCount += 1;
+                        // The next property of this year gets the same number, so nothing of this
+                        // one is recorded under it.
+                        tmptblPROP_INF.Rows.Remove(row1);
+                        continue;
                     }
 
 
 
 
-                    // Maintenance links are written whether or not the property insert above
-                    // succeeded. The owner reference comes from the PLCODE mapping; if no owner
+                    // Maintenance links are written for a property that was saved. The owner reference comes from the PLCODE mapping; if no owner
                     // matches, it is written as NULL.
                     if (PCONELECT1 != null)
                     {
@@ -1171,6 +1176,7 @@ namespace ImportData
                         oSQLComand.Parameters["@CreatedDate"].Value = DateTime.Now;
                         try
                         {
+                            oSqlConnection.Close();
                             oSqlConnection.Open();
                             oSQLComand.ExecuteNonQuery();
                             oSqlConnection.Close();
@@ -1213,6 +1219,7 @@ namespace ImportData
                         oSQLComand.Parameters["@CreatedDate"].Value = DateTime.Now;
                         try
                         {
+                            oSqlConnection.Close();
                             oSqlConnection.Open();
                             oSQLComand.ExecuteNonQuery();
                             oSqlConnection.Close();
@@ -1254,6 +1261,7 @@ namespace ImportData
                         oSQLComand.Parameters["@CreatedDate"].Value = DateTime.Now;
                         try
                         {
+                            oSqlConnection.Close();
                             oSqlConnection.Open();
                             oSQLComand.ExecuteNonQuery();
                             oSqlConnection.Close();
@@ -1296,6 +1304,7 @@ namespace ImportData
                         oSQLComand.Parameters["@CreatedDate"].Value = DateTime.Now;
                         try
                         {
+                            oSqlConnection.Close();
                             oSqlConnection.Open();
                             oSQLComand.ExecuteNonQuery();
                             oSqlConnection.Close();
@@ -1611,6 +1620,7 @@ namespace ImportData
             }
             catch
             {
+                myConnection.Close();
                 FormProgress.IsWorkDone = true;
                 MessageBox.Show("Could no Find Table for Maintenance Provider", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
@@ -1630,6 +1640,7 @@ namespace ImportData
             }
             catch
             {
+                myConnection.Close();
                 this.Focus();
                 FormProgress.IsWorkDone = true;
                 MessageBox.Show("Could no Find Table for Owner", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1651,6 +1662,7 @@ namespace ImportData
             }
             catch
             {
+                myConnection.Close();
                 FormProgress.IsWorkDone = true;
                 this.Focus();
                 MessageBox.Show(this, "Could not Find Table for Property", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1671,6 +1683,7 @@ namespace ImportData
             }
             catch
             {
+                myConnection.Close();
                 FormProgress.IsWorkDone = true;
                 this.Focus();
                 MessageBox.Show("Could not Find Table for Property", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1691,6 +1704,7 @@ namespace ImportData
             }
             catch
             {
+                myConnection.Close();
                 FormProgress.IsWorkDone = true;
                 this.Focus();
                 MessageBox.Show("Could not Find Table for Holiday Maker", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1711,6 +1725,7 @@ namespace ImportData
             }
             catch
             {
+                myConnection.Close();
                 FormProgress.IsWorkDone = true;
                 this.Focus();
                 MessageBox.Show("Could not Find Table for History", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1747,6 +1762,7 @@ namespace ImportData
                 }
                 else
                 {
+                    sqlConnection.Close();
                     string insertQuery = "INSERT INTO tblPriceBands (BandID, BandName, CreatedBy, CreatedDate) VALUES (@BandID, @BandName, @CreatedBy, @CreatedDate)";
 
                     SqlConnection sqlConnection1 = new SqlConnection(connectionforsql);

@@ -186,9 +186,9 @@ namespace ImportData
             this.LogText += str1;
 
             string sqlstrInsert = "INSERT INTO tblHolidayMakers(RefNo,Title,FName,Surname,Salutation,AddressL1,AddressL2,Postcode,DayTel,EveTel,MobTel " +
-                                ",DefaultEmail,Status,Notes,CreatedBy,CreatedDate) " +
+                                ",Email1,DefaultEmail,Status,Notes,CreatedBy,CreatedDate) " +
                                 "VALUEs(@RefNo,@Title,@FName,@Surname,@Salutation,@AddressL1,@AddressL2,@Postcode,@DayTel,@EveTel,@MobTel" +
-                                ",@DefaultEmail,@Status,@Notes,@CreatedBy,@CreatedDate)";
+                                ",@Email1,@DefaultEmail,@Status,@Notes,@CreatedBy,@CreatedDate)";
             SqlConnection cnn1 = new SqlConnection(connectionforsql);
             SqlCommand cmdsave = new SqlCommand(sqlstrInsert, cnn1);
             cmdsave.Parameters.Add("@RefNo", SqlDbType.VarChar, 64);
@@ -200,7 +200,7 @@ namespace ImportData
             cmdsave.Parameters.Add("@AddressL2", SqlDbType.VarChar, 200);
             cmdsave.Parameters.Add("@Postcode", SqlDbType.VarChar, 8);
             cmdsave.Parameters.Add("@DayTel", SqlDbType.VarChar, 200);
-            cmdsave.Parameters.Add("@EveTel", SqlDbType.VarChar, 8);
+            cmdsave.Parameters.Add("@EveTel", SqlDbType.VarChar, 50);
             cmdsave.Parameters.Add("@MobTel", SqlDbType.VarChar, 50);
             cmdsave.Parameters.Add("@Email1", SqlDbType.VarChar, 50);
             cmdsave.Parameters.Add("@DefaultEmail", SqlDbType.VarChar, 50);
@@ -694,9 +694,10 @@ namespace ImportData
                     cmdsave2.Parameters["@CreatedDate"].Value = DateTime.Now;
                     try
                     {
-                        // This connection is opened without closing it first, unlike cnn1. A save
-                        // error here is only shown in a message box. It does not set ErrorOccured
-                        // and is not counted in the log.
+                        // Closed first, as cnn1 is, so that a link that failed before does not stop
+                        // this Open. A save error here is only shown in a message box. It does not
+                        // set ErrorOccured and is not counted in the log.
+                        cnn2.Close();
                         cnn2.Open();
                         cmdsave2.ExecuteNonQuery();
                         cnn2.Close();
@@ -727,6 +728,7 @@ namespace ImportData
                     cmdsave2.Parameters["@CreatedDate"].Value = DateTime.Now;
                     try
                     {
+                        cnn2.Close();
                         cnn2.Open();
                         cmdsave2.ExecuteNonQuery();
                         cnn2.Close();
@@ -757,6 +759,7 @@ namespace ImportData
                     cmdsave2.Parameters["@CreatedDate"].Value = DateTime.Now;
                     try
                     {
+                        cnn2.Close();
                         cnn2.Open();
                         cmdsave2.ExecuteNonQuery();
                         cnn2.Close();
@@ -787,6 +790,7 @@ namespace ImportData
                     cmdsave2.Parameters["@CreatedDate"].Value = DateTime.Now;
                     try
                     {
+                        cnn2.Close();
                         cnn2.Open();
                         cmdsave2.ExecuteNonQuery();
                         cnn2.Close();
@@ -847,12 +851,10 @@ namespace ImportData
             string year = "";
             this.MakePropertyTable();
             LoadtblEnumPropertyTypes();
-            // The WHERE clause repeats the join condition. As a result, only properties that also
-            // have a Prop_INF2 row are returned.
             string queryString = "SELECT PROP_INF.PCODE,PROP_INF.PLCODE,PROP_INF.PropKind,PROP_INF.PCONELECT,PROP_INF.PCONGAS,PROP_INF.PCONWATER,PROP_INF.PCONSEW,PROP_INF.PropertyName," +
                 "PROP_INF.PADD1,PROP_INF.PADD2,PROP_INF.PADD3,PROP_INF.PADD4,PROP_INF.Town,PROP_INF.District,PROP_INF.PPSTCD,PROP_INF.PSHORT,PROP_INF.PAVAIL," +
             "PROP_INF.PSTATUS,PROP_INF.PADDED,PROP_INF.mDIRECTIONS,PROP_INF.PCONELECT,PROP_INF.PCONGAS,PROP_INF.PCONWATER,PROP_INF.PCONSEW,Prop_INF2.AllowShortBreaksLow,Prop_INF2.MaxBedsLow,Prop_INF2.PriceBand," +
-            "Prop_INF2.ETBRating,Prop_INF2.CleanerCode,Prop_INF2.CaretakerCode FROM PROP_INF LEFT JOIN Prop_INF2 ON PROP_INF.PCODE=Prop_INF2.PCODE where PROP_INF.PCODE=Prop_INF2.PCODE";
+            "Prop_INF2.ETBRating,Prop_INF2.CleanerCode,Prop_INF2.CaretakerCode FROM PROP_INF LEFT JOIN Prop_INF2 ON PROP_INF.PCODE=Prop_INF2.PCODE";
             OleDbConnection connection = new OleDbConnection(ConnectionForAccess);
             connection.Open();
             OleDbDataAdapter adapter = new OleDbDataAdapter(queryString, connection);
@@ -1051,7 +1053,7 @@ namespace ImportData
                 cmdsave.Parameters["@Postcode"].Value = row["PPSTCD"].ToString();
                 // A PropKind is kept only if it matches a Description in tblEnumPropertyTypes
                 // exactly. Both an empty kind and an unknown kind become "Other".
-                tempsearch = "Description='" + row["PropKind"].ToString() + "'";
+                tempsearch = "Description='" + row["PropKind"].ToString().Replace("'", "''") + "'";
                 foundRows = tblEnumPropertyTypes.Select(tempsearch);
                 if (foundRows.Length > 0)
                 {
@@ -1064,9 +1066,9 @@ namespace ImportData
                     else
                         cmdsave.Parameters["@PropertyType"].Value = "Other";
                 }
-                // The text is converted to Int when the command runs. An empty MaxBedsLow fails
-                // the insert, and the property is logged under its PCODE.
-                cmdsave.Parameters["@Sleeps"].Value =row["MaxBedsLow"].ToString();
+                // The text is converted to Int when the command runs; an empty MaxBedsLow is NULL.
+                // A non-numeric one fails the insert, and the property is logged under its PCODE.
+                cmdsave.Parameters["@Sleeps"].Value =row["MaxBedsLow"].ToString() == "" ? (object)DBNull.Value : row["MaxBedsLow"].ToString();
                 // This relies on the boolean column printing as "True". Any other value, including
                 // DBNull, stores NULL rather than a false value.
                 if (row["AllowShortBreaksLow"].ToString() == "True")
@@ -1161,9 +1163,12 @@ namespace ImportData
                     errorname += temp2 + "\r\n";
                     this.ErrorOccured = true;
                     temprownr2++;
+                    // The next property of this year gets the same number, so nothing of this one
+                    // is recorded under it.
+                    tmptblPROP_INF.Rows.Remove(row1);
+                    continue;
                 }
-                // Provider links for a property are written even when the property insert above
-                // failed.
+                // Provider links are written for a property that was saved.
                 if (ElecRefNo != null)
                 {
                     cmdsave2.Parameters["@ID"].Value = Guid.NewGuid().ToString();
@@ -1194,6 +1199,7 @@ namespace ImportData
                     cmdsave2.Parameters["@CreatedDate"].Value = DateTime.Now;
                     try
                     {
+                        cnn2.Close();
                         cnn2.Open();
                         cmdsave2.ExecuteNonQuery();
                         cnn2.Close();
@@ -1233,6 +1239,7 @@ namespace ImportData
                     cmdsave2.Parameters["@CreatedDate"].Value = DateTime.Now;
                     try
                     {
+                        cnn2.Close();
                         cnn2.Open();
                         cmdsave2.ExecuteNonQuery();
                         cnn2.Close();
@@ -1269,6 +1276,7 @@ namespace ImportData
                     cmdsave2.Parameters["@CreatedDate"].Value = DateTime.Now;
                     try
                     {
+                        cnn2.Close();
                         cnn2.Open();
                         cmdsave2.ExecuteNonQuery();
                         cnn2.Close();
@@ -1305,6 +1313,7 @@ namespace ImportData
                     cmdsave2.Parameters["@CreatedDate"].Value = DateTime.Now;
                     try
                     {
+                        cnn2.Close();
                         cnn2.Open();
                         cmdsave2.ExecuteNonQuery();
                         cnn2.Close();
@@ -1341,8 +1350,7 @@ namespace ImportData
             cmdsave2.Parameters.Add("@CreatedBy", SqlDbType.VarChar, 200);
             cmdsave2.Parameters.Add("@CreatedDate", SqlDbType.DateTime, 20);
 
-            // The loop reads the same joined table as LoadAndSaveProperty. So properties without a
-            // Prop_INF2 row get no ownership either.
+            // The loop reads the same joined table as LoadAndSaveProperty.
             foreach (DataRow row in this.tblPROP_INF.Rows)
             {
 
@@ -1614,6 +1622,7 @@ namespace ImportData
             }
             catch
             {
+                connection.Close();
                 // The progress flag is set before the message box is shown, so the message is not
                 // left sitting behind the progress window.
                 FormProgress.IsWorkDone = true;
@@ -1636,6 +1645,7 @@ namespace ImportData
             }
             catch
             {
+                connection.Close();
                 this.Focus();
                 FormProgress.IsWorkDone = true;
                 MessageBox.Show("Could no Find Table for Owner", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1656,6 +1666,7 @@ namespace ImportData
             }
             catch
             {
+                connection.Close();
                 FormProgress.IsWorkDone = true;
                 this.Focus();
                 MessageBox.Show(this,"Could not Find Table for Property", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1678,6 +1689,7 @@ namespace ImportData
             }
             catch
             {
+                connection.Close();
                 FormProgress.IsWorkDone = true;
                 this.Focus();
                 MessageBox.Show("Could not Find Table for Property","Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1700,6 +1712,7 @@ namespace ImportData
             }
             catch
             {
+                connection.Close();
                 FormProgress.IsWorkDone = true;
                 this.Focus();
                 MessageBox.Show("Could not Find Table for Holiday Maker", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1721,6 +1734,7 @@ namespace ImportData
             }
             catch
             {
+                connection.Close();
                 FormProgress.IsWorkDone = true;
                 this.Focus();
                 MessageBox.Show("Could not Find Table for History", "Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1754,6 +1768,7 @@ namespace ImportData
                 }
                 else
                 {
+                    connection.Close();
                     string sqlstrInsert = "INSERT INTO tblPriceBands (BandID, BandName, CreatedBy, CreatedDate) " +
                                             "VALUES (@BandID, @BandName, @CreatedBy, @CreatedDate)";
                     SqlConnection cnn1 = new SqlConnection(connectionforsql);

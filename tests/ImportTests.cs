@@ -12,7 +12,8 @@ namespace ImportData.Tests
     /// <summary>
     /// Each job through the real forms and their own buttons, against the SQL Server stand-in,
     /// with tests/data/import.mdb (../shared/sample-access.json plus a property whose owner code
-    /// maps to no owner, and an undated diary row).
+    /// maps to no owner, and an undated diary row; a property kind with an apostrophe, a property
+    /// with no bed count, and a failing property ahead of another of its year).
     /// </summary>
     [TestFixture]
     public class ImportTests
@@ -88,7 +89,7 @@ namespace ImportData.Tests
             Assert.AreEqual("H2015/0008", Value("SELECT RefNo FROM tblHolidayMakers WHERE FName = 'Mrs A O''Neill'"));
             Assert.AreEqual("H" + Year + "/0001", Value("SELECT RefNo FROM tblHolidayMakers WHERE FName = 'Herr K Müller'"));
             Assert.AreEqual("H2015/0009", Value("SELECT RefNo FROM tblHolidayMakers WHERE FName = 'Dr & Mrs S Patel'"));
-            Assert.AreEqual("27 Beech Avenue Didsbury", Value("SELECT AddressL1 FROM tblHolidayMakers WHERE RefNo = 'H2014/0001'"));
+            Assert.AreEqual(new object[] { "27 Beech Avenue Didsbury", "0161 496 0110", "p.fairclough@example.co.uk" }, Harness.Query("SELECT AddressL1, EveTel, Email1 FROM tblHolidayMakers WHERE RefNo = 'H2014/0001'").Rows[0].ItemArray);
         }
 
         [TestCase(false)]
@@ -127,6 +128,7 @@ namespace ImportData.Tests
                 log = window.Logs.Single();
             }
             StringAssert.Contains("Ref No:P002", log);
+            Assert.AreEqual(1, log.Split(new[] { "Owners:" }, StringSplitOptions.None).Length - 1, "A failed history entry repeats the log.");
             // Providers go on from the stored number, each under the reference recorded for its code.
             Assert.AreEqual("Trewin Plumbing & Heating", Value("SELECT CompanyName FROM tblMaintenanceProviders WHERE RefNo = '" + m + "0005'"));
             Assert.AreEqual("Brightwater Cleaning", Value("SELECT CompanyName FROM tblMaintenanceProviders WHERE RefNo = '" + m + "0007'"));
@@ -135,27 +137,32 @@ namespace ImportData.Tests
             Assert.AreEqual(3, Harness.Query("SELECT * FROM tblOwners").Rows.Count);
             CollectionAssert.AreEquivalent(new[] { "O2009/0001:" + m + "0005:Trewin Plumbing & Heating", "O2009/0001:" + m + "0006:Kernow Sparks Ltd", "O2012/0001:" + m + "0006:Kernow Sparks Ltd", "O2015/0001:" + m + "0005:Trewin Plumbing & Heating" },
                 Harness.Query("SELECT OwnerRefNo, MainProvRefNo, CompanyName FROM tblPropertyMaintenance WHERE PropertyRefNo IS NULL").Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1] + ":" + r[2]).ToArray());
-            // Properties: P001 and P005 (2009), P003 (2010); P002 fails on its bed count, P004 has no Prop_INF2 row.
+            // Properties: P001 and P005 (2009), P003 (2010, no bed count), P004 (2015, no Prop_INF2 row); P002 (2009)
+            // fails on its bed count, and its number goes to P005.
             DataRow gull = Harness.Query("SELECT * FROM tblProperties WHERE RefNo = 'P2009/0001'").Rows[0];
             Assert.AreEqual(new object[] { "Gull Cottage", "Cottage", 4, "True", "Active", "Electricity", "Gas", "Water", DBNull.Value, m + "0007", m + "0005", 4 },
                 new[] { "PropName", "PropertyType", "Sleeps", "ShortBreaks", "Status", "UtilityProvider1", "UtilityProvider2", "UtilityProvider3", "UtilityProvider4", "PropClean", "PropCareTaker", "Rating" }.Select(c => gull[c]).ToArray());
             DataRow chy = Harness.Query("SELECT * FROM tblProperties WHERE RefNo = 'P2010/0001'").Rows[0];
-            Assert.AreEqual(new object[] { "Imported Property", "Other", DBNull.Value }, new[] { "PropName", "PropertyType", "Status" }.Select(c => chy[c]).ToArray());
-            Assert.AreEqual("Harbour Loft", Value("SELECT PropName FROM tblProperties WHERE RefNo = 'P2009/0002'"));
-            Assert.AreEqual(3, Harness.Query("SELECT * FROM tblProperties").Rows.Count);
+            Assert.AreEqual(new object[] { "Imported Property", "Other", DBNull.Value, DBNull.Value }, new[] { "PropName", "PropertyType", "Status", "Sleeps" }.Select(c => chy[c]).ToArray());
+            Assert.AreEqual(new object[] { "Harbour Loft", "Other" }, Harness.Query("SELECT PropName, PropertyType FROM tblProperties WHERE RefNo = 'P2009/0002'").Rows[0].ItemArray);
+            Assert.AreEqual(new object[] { "Trelowarren Keep", DBNull.Value, DBNull.Value }, Harness.Query("SELECT PropName, Sleeps, ShortBreaks FROM tblProperties WHERE RefNo = 'P2015/0001'").Rows[0].ItemArray);
+            Assert.AreEqual(4, Harness.Query("SELECT * FROM tblProperties").Rows.Count);
             // One price band, created because there was none, on every property.
             DataTable bands = Harness.Query("SELECT BandID, BandName FROM tblPriceBands");
             Assert.AreEqual("Temporary Price Band", bands.Rows.Cast<DataRow>().Single()["BandName"]);
             Assert.AreEqual(0, Harness.Query("SELECT * FROM tblProperties WHERE PriceBand <> '" + bands.Rows[0]["BandID"] + "'").Rows.Count);
-            // Property links; an owner code that maps to no owner gives NULL links, not a stop.
-            CollectionAssert.AreEquivalent(new[] { "P2009/0001:O2009/0001:" + m + "0006", "P2009/0001:O2009/0001:" + m + "0005", "P2009/0001:O2009/0001:" + m + "0005", "P2012/0001:O2012/0001:" + m + "0006", "P2009/0002::" + m + "0005", "P2009/0002::" + m + "0006" },
+            // Property links; an owner code that maps to no owner gives NULL links, not a stop. The failed
+            // P002 maps to no property, so nothing of it goes to P005's number.
+            CollectionAssert.AreEquivalent(new[] { "P2009/0001:O2009/0001:" + m + "0006", "P2009/0001:O2009/0001:" + m + "0005", "P2009/0001:O2009/0001:" + m + "0005", "P2015/0001:O2015/0001:" + m + "0005", "P2009/0002::" + m + "0005", "P2009/0002::" + m + "0006" },
                 Harness.Query("SELECT PropertyRefNo, OwnerRefNo, MainProvRefNo FROM tblPropertyMaintenance WHERE PropertyRefNo IS NOT NULL").Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1] + ":" + r[2]).ToArray());
-            CollectionAssert.AreEquivalent(new[] { "P2009/0001:O2009/0001:100", "P2012/0001:O2012/0001:100", "P2010/0001:O2009/0001:100", "P2009/0002::100" },
+            CollectionAssert.AreEquivalent(new[] { "P2009/0001:O2009/0001:100", ":O2012/0001:100", "P2010/0001:O2009/0001:100", "P2015/0001:O2015/0001:100", "P2009/0002::100" },
                 Harness.Query("SELECT PropertyRefNo, OwnerRefNo, PercentOwn FROM tblPropertyOwnerships").Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1] + ":" + r[2]).ToArray());
             Assert.AreEqual(4, Harness.Query("SELECT * FROM tblHolidayMakers").Rows.Count);
             // Histories link every entity whose old code maps.
             Assert.AreEqual(new object[] { "P2009/0001", "O2009/0001", "H2014/0001", DBNull.Value }, Harness.Query("SELECT PropertyRefNo, OwnerRefNo, HolidayMakerRefNo, MaintenanceRefNo FROM tblHistories WHERE EventType = 'Booking'").Rows[0].ItemArray);
             Assert.AreEqual(m + "0005", Value("SELECT MaintenanceRefNo FROM tblHistories WHERE EventType = 'Maintenance'"));
+            Assert.AreEqual(DBNull.Value, Value("SELECT PropertyRefNo FROM tblHistories WHERE EventType = 'Complaint'"));
+            Assert.AreEqual("P2015/0001", Value("SELECT PropertyRefNo FROM tblHistories WHERE EventType = 'Note'"));
             Assert.AreEqual(5, Harness.Query("SELECT * FROM tblHistories").Rows.Count);
         }
 
