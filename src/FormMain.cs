@@ -1033,8 +1033,8 @@ namespace ImportData
                      {
                          sqlcommand22.Parameters["@PropertyType"].Value = "Other";
                      }
-                    // Passed as text to an Int parameter, NULL when there is none. A non-numeric value
-                    // makes the property insert fail and land in the error list.
+                    // Passed as text to an Int parameter, NULL when there is none. A non-numeric
+                    // value makes the property insert fail and land in the error list.
                     sqlcommand22.Parameters["@Sleeps"].Value = pdr["MaxBedsLow"].ToString() == "" ? (object)DBNull.Value : pdr["MaxBedsLow"].ToString();
                     // Only the exact text "True" sets short breaks. Any other value is stored as
                     // NULL.
@@ -1140,8 +1140,9 @@ namespace ImportData
 
 
 
-                    // Maintenance links are written for a property that was saved. The owner reference comes from the PLCODE mapping; if no owner
-                    // matches, it is written as NULL.
+                    // Maintenance links are written for a property that was saved. The owner
+                    // reference comes from the PLCODE mapping; if no owner matches, it is written
+                    // as NULL.
                     if (PCONELECT1 != null)
                     {
                         oSQLComand.Parameters["@ID"].Value = Guid.NewGuid().ToString();
