@@ -298,7 +298,7 @@ namespace ImportData
                     }
                     catch
                     {
-                        var errorData = "Name: " + dr["TNAME"].ToString() + "\t" + "Salutation"+':' + dr["TSALU"].ToString();
+                        var errorData = "Name: " + dr["TNAME"].ToString() + "\tSalutation:" + dr["TSALU"].ToString();
                         errList = errList + errorData + "\r\n";
                         ErrorOccured = true;
                         errorCount += 1;
@@ -474,7 +474,7 @@ namespace ImportData
                     }
                     catch
                     {
-                        var errorData = "Company Name: " + cdr["CCO_NAME"].ToString() + "\t" + "Full Name" + ':' + cdr["CNAME"].ToString();
+                        var errorData = "Company Name: " + cdr["CCO_NAME"].ToString() + "\tFull Name:" + cdr["CNAME"].ToString();
                         errList = errList + errorData + "\r\n";
                         ErrorOccured = true;
                         errorCount += 1;
@@ -807,7 +807,7 @@ namespace ImportData
                     }
                     catch
                     {
-                        var errorData = "Name" + ':' + dr["LNAME"].ToString() + "Salutation" + ':' + dr["LSALU"].ToString();
+                        var errorData = "Name:" + dr["LNAME"].ToString() + "Salutation:" + dr["LSALU"].ToString();
                         errList = errList + errorData +  "\r\n";
                         ErrorOccured = true;
                         errorCount += 1;
@@ -1127,7 +1127,7 @@ namespace ImportData
                     }
                     catch
                     {
-                        var errorData =  "Ref No" + ':' + pdr["PCODE"].ToString();
+                        var errorData =  "Ref No:" + pdr["PCODE"].ToString();
                         errList = errList + errorData + "\r\n";
                         ErrorOccured = true;
                         errorCount += 1;

@@ -11,7 +11,7 @@ namespace ImportData
 {
     public partial class FormMainNetwork : Form
     {
-        string connectionforsql = DBNull.Value.ToString();
+        string connectionforsql = "";
         private String ConnectionForAccess;
         private DataTable tblCONTRACT = new DataTable();
         private DataTable tblTENANTS = new DataTable();
@@ -182,8 +182,7 @@ namespace ImportData
             this.tblTENANTS = new DataTable();
             this.tblTENANTS = data.Tables["TENANTS"];
             connection.Close();
-            string str1 = "\r\nHoliday Makers:\r\n";
-            this.LogText += str1;
+            this.LogText += "\r\nHoliday Makers:\r\n";
 
             string sqlstrInsert = "INSERT INTO tblHolidayMakers(RefNo,Title,FName,Surname,Salutation,AddressL1,AddressL2,Postcode,DayTel,EveTel,MobTel " +
                                 ",Email1,DefaultEmail,Status,Notes,CreatedBy,CreatedDate) " +
@@ -371,8 +370,7 @@ namespace ImportData
             string nextId = sqlcommand.ExecuteScalar().ToString();
             sqlconnection.Close();
             string tempRefNo = prefixnew + (nextId).PadLeft(4, '0');
-            string str1 = "\r\nMaintenance Providers:\r\n";
-            this.LogText += str1;
+            this.LogText += "\r\nMaintenance Providers:\r\n";
 
             // on save function ends here
             // now for saving below
@@ -516,8 +514,7 @@ namespace ImportData
             this.tblLAND_INFbindingsource.DataSource = tblLAND_INF;
             connection.Close();
            
-            string str1 = "\r\nOwners:\r\n";
-            this.LogText += str1;
+            this.LogText += "\r\nOwners:\r\n";
             string sqlstrInsert = "INSERT INTO tblOwners(RefNo,Title,FName,Surname,Salutation,AddressL1,AddressL2,Postcode,MobTel,ContactNumber" +
                 ",HomePhone,WorkPhone,Email1,DefaultEmail,Status,BankName,BankAddressL1,BankAddressL2,BankPostCode,SortCode,AccountNo" +
                 ",AccountName,FicoRef,CreatedBy,CreatedDate) " +
@@ -866,8 +863,7 @@ namespace ImportData
             this.tblPROP_INF = data.Tables["PROP_INF"];
             this.tblPROP_INF = data.Tables["Prop_INF2"];            
             connection.Close();
-            string str1 = "\r\nProperties:\r\n";
-            this.LogText += str1;
+            this.LogText += "\r\nProperties:\r\n";
             string sqlstrInsert = "INSERT INTO tblProperties(RefNo,PropName,Locality,AddressL1,AddressL2,Town,County,Postcode,PropertyType,Sleeps,ShortBreaks" +
                 ",ChangeOverDay,Status, Directions,UtilityProvider1,UtilityProvider2,UtilityProvider3,UtilityProvider4,PriceBand,Rating,PropClean,PropCareTaker" +
                 ",CreatedBy, CreatedDate) " +
@@ -1420,8 +1416,7 @@ namespace ImportData
         }
         private void SavetblHistories()
         {
-           string str1 = "\r\nHistories:\r\n";
-            this.LogText += str1;
+            this.LogText += "\r\nHistories:\r\n";
             string sqlstrInsert = "INSERT INTO tblHistories(PropertyRefNo,OwnerRefNo,HolidayMakerRefNo,MaintenanceRefNo,Description,EventTime,EventType,EventBy) " +
             "VALUEs(@PropertyRefNo,@OwnerRefNo,@HolidayMakerRefNo,@MaintenanceRefNo,@Description,@EventTime,@EventType,@EventBy)";
             SqlConnection cnn1 = new SqlConnection(connectionforsql);
@@ -1536,8 +1531,7 @@ namespace ImportData
         /// </summary>
         private void SavetblHistoriesOnlyForHolidayMaker()
         {
-            string str1 = "\r\nHistories:\r\n";
-            this.LogText += str1;
+            this.LogText += "\r\nHistories:\r\n";
             string sqlstrInsert = "INSERT INTO tblHistories(HolidayMakerRefNo,Description,EventTime,EventType,EventBy) " +
             "VALUEs(@HolidayMakerRefNo,@Description,@EventTime,@EventType,@EventBy)";
             SqlConnection cnn1 = new SqlConnection(connectionforsql);
