@@ -493,15 +493,15 @@ namespace ImportData
             string oyear="";
             MakelandinfTable();
 
-            string selectTRANTable = "SELECT * from LAND_INF";
-            OleDbConnection tranConnection = new OleDbConnection(ConnectionForAccess);
-            tranConnection.Open();
-            OleDbDataAdapter tranDataAdapter = new OleDbDataAdapter(selectTRANTable, tranConnection);
-            tranDataAdapter.Fill(data, "LAND_INF");
+            string selectLAND_INFTable = "SELECT * from LAND_INF";
+            OleDbConnection landinfConnection = new OleDbConnection(ConnectionForAccess);
+            landinfConnection.Open();
+            OleDbDataAdapter landinfDataAdapter = new OleDbDataAdapter(selectLAND_INFTable, landinfConnection);
+            landinfDataAdapter.Fill(data, "LAND_INF");
             tblLAND_INF = new DataTable();
             tblLAND_INF = data.Tables["LAND_INF"];
             tblLAND_INFbindingsource.DataSource = tblLAND_INF;
-            tranConnection.Close();
+            landinfConnection.Close();
 
 
 
@@ -857,34 +857,34 @@ namespace ImportData
             
             
             LogText += "\r\nProperties:\r\n";
-            string insertquery22 = "INSERT INTO tblProperties(RefNo,PropName,Locality,AddressL1,AddressL2,Town,County,Postcode,PropertyType,Sleeps,ShortBreaks,ChangeOverDay,Status, Directions,UtilityProvider1,UtilityProvider2,UtilityProvider3,UtilityProvider4,PriceBand,Rating,PropClean,PropCareTaker,CreatedBy, CreatedDate) VALUEs(@RefNo,@PropName,@Locality,@AddressL1,@AddressL2,@Town,@County,@Postcode,@PropertyType,@Sleeps,@ShortBreaks,@ChangeOverDay,@Status,@Directions,@UtilityProvider1,@UtilityProvider2,@UtilityProvider3,@UtilityProvider4,@PriceBand,@Rating,@PropClean,@PropCareTaker,@CreatedBy, @CreatedDate)";
+            string insertIntoTblProperties = "INSERT INTO tblProperties(RefNo,PropName,Locality,AddressL1,AddressL2,Town,County,Postcode,PropertyType,Sleeps,ShortBreaks,ChangeOverDay,Status, Directions,UtilityProvider1,UtilityProvider2,UtilityProvider3,UtilityProvider4,PriceBand,Rating,PropClean,PropCareTaker,CreatedBy, CreatedDate) VALUEs(@RefNo,@PropName,@Locality,@AddressL1,@AddressL2,@Town,@County,@Postcode,@PropertyType,@Sleeps,@ShortBreaks,@ChangeOverDay,@Status,@Directions,@UtilityProvider1,@UtilityProvider2,@UtilityProvider3,@UtilityProvider4,@PriceBand,@Rating,@PropClean,@PropCareTaker,@CreatedBy, @CreatedDate)";
             
             SqlConnection sqlconnection = new SqlConnection(connectionforsql);
-            SqlCommand sqlcommand22 = new SqlCommand(insertquery22, sqlconnection);
-            sqlcommand22.Parameters.Add("@RefNo", SqlDbType.VarChar, 64);
-            sqlcommand22.Parameters.Add("@PropName", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@Locality", SqlDbType.VarChar, 64);
-            sqlcommand22.Parameters.Add("@AddressL1", SqlDbType.VarChar, 200);
-            sqlcommand22.Parameters.Add("@AddressL2", SqlDbType.VarChar, 200);
-            sqlcommand22.Parameters.Add("@Town", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@County", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@Postcode", SqlDbType.VarChar, 8);
-            sqlcommand22.Parameters.Add("@PropertyType", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@Sleeps", SqlDbType.Int, 8);
-            sqlcommand22.Parameters.Add("@ShortBreaks", SqlDbType.VarChar,50);
-            sqlcommand22.Parameters.Add("@ChangeOverDay", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@Status", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@Directions", SqlDbType.VarChar, 200);
-            sqlcommand22.Parameters.Add("@UtilityProvider1", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@UtilityProvider2", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@UtilityProvider3", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@UtilityProvider4", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@PriceBand", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@Rating", SqlDbType.Int, 9);
-            sqlcommand22.Parameters.Add("@PropClean", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@PropCareTaker", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@CreatedBy", SqlDbType.VarChar, 50);
-            sqlcommand22.Parameters.Add("@Createddate", SqlDbType.DateTime, 20);
+            SqlCommand sqlCommandProperties = new SqlCommand(insertIntoTblProperties, sqlconnection);
+            sqlCommandProperties.Parameters.Add("@RefNo", SqlDbType.VarChar, 64);
+            sqlCommandProperties.Parameters.Add("@PropName", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@Locality", SqlDbType.VarChar, 64);
+            sqlCommandProperties.Parameters.Add("@AddressL1", SqlDbType.VarChar, 200);
+            sqlCommandProperties.Parameters.Add("@AddressL2", SqlDbType.VarChar, 200);
+            sqlCommandProperties.Parameters.Add("@Town", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@County", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@Postcode", SqlDbType.VarChar, 8);
+            sqlCommandProperties.Parameters.Add("@PropertyType", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@Sleeps", SqlDbType.Int, 8);
+            sqlCommandProperties.Parameters.Add("@ShortBreaks", SqlDbType.VarChar,50);
+            sqlCommandProperties.Parameters.Add("@ChangeOverDay", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@Status", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@Directions", SqlDbType.VarChar, 200);
+            sqlCommandProperties.Parameters.Add("@UtilityProvider1", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@UtilityProvider2", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@UtilityProvider3", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@UtilityProvider4", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@PriceBand", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@Rating", SqlDbType.Int, 9);
+            sqlCommandProperties.Parameters.Add("@PropClean", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@PropCareTaker", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@CreatedBy", SqlDbType.VarChar, 50);
+            sqlCommandProperties.Parameters.Add("@Createddate", SqlDbType.DateTime, 20);
 
 
             string cql = "INSERT INTO tblPropertyMaintenance(ID,MainProvRefNo,PropertyRefNo,OwnerRefNo,CompanyName,Trade,CreatedBy,CreatedDate) VALUES (@ID,@MainProvRefNo,@PropertyRefNo,@OwnerRefNo,@CompanyName,@Trade,@CreatedBy,@CreatedDate)";
@@ -1000,22 +1000,22 @@ namespace ImportData
                         PCONSEW1 = foundprow[0]["newid"].ToString();
                     }
                     
-                    sqlcommand22.Parameters["@RefNo"].Value = propertyRefNo;
+                    sqlCommandProperties.Parameters["@RefNo"].Value = propertyRefNo;
 
                     if (pdr["PropertyName"].ToString() == "")
                     {
-                        sqlcommand22.Parameters["@PropName"].Value = "Imported Property";
+                        sqlCommandProperties.Parameters["@PropName"].Value = "Imported Property";
                     }
                     else
                     {
-                        sqlcommand22.Parameters["@PropName"].Value = pdr["PropertyName"].ToString();
+                        sqlCommandProperties.Parameters["@PropName"].Value = pdr["PropertyName"].ToString();
                     }
-                    sqlcommand22.Parameters["@Locality"].Value = "";
-                    sqlcommand22.Parameters["@AddressL1"].Value = pdr["PADD1"].ToString() + " " + pdr["PADD2"].ToString();
-                    sqlcommand22.Parameters["@AddressL2"].Value = pdr["PADD3"].ToString() + " " + pdr["PADD4"].ToString();
-                    sqlcommand22.Parameters["@Town"].Value = pdr["Town"].ToString();
-                    sqlcommand22.Parameters["@County"].Value = pdr["District"].ToString();
-                    sqlcommand22.Parameters["@Postcode"].Value = pdr["PPSTCD"].ToString();
+                    sqlCommandProperties.Parameters["@Locality"].Value = "";
+                    sqlCommandProperties.Parameters["@AddressL1"].Value = pdr["PADD1"].ToString() + " " + pdr["PADD2"].ToString();
+                    sqlCommandProperties.Parameters["@AddressL2"].Value = pdr["PADD3"].ToString() + " " + pdr["PADD4"].ToString();
+                    sqlCommandProperties.Parameters["@Town"].Value = pdr["Town"].ToString();
+                    sqlCommandProperties.Parameters["@County"].Value = pdr["District"].ToString();
+                    sqlCommandProperties.Parameters["@Postcode"].Value = pdr["PPSTCD"].ToString();
                         
                     DataRow[] foundTypes;
                      // The type is kept only when it matches a Description in
@@ -1023,105 +1023,105 @@ namespace ImportData
                      foundTypes = tblEnumPropertyTypes.Select("Description='" + pdr["PropKind"].ToString().Replace("'", "''") + "'");
                      if (foundTypes.Length > 0)
                      {
-                         sqlcommand22.Parameters["@PropertyType"].Value = pdr["PropKind"].ToString();
+                         sqlCommandProperties.Parameters["@PropertyType"].Value = pdr["PropKind"].ToString();
                      }
                      else if (pdr["PropKind"].ToString() == "")
                      {
-                         sqlcommand22.Parameters["@PropertyType"].Value = "Other";
+                         sqlCommandProperties.Parameters["@PropertyType"].Value = "Other";
                      }
                      else
                      {
-                         sqlcommand22.Parameters["@PropertyType"].Value = "Other";
+                         sqlCommandProperties.Parameters["@PropertyType"].Value = "Other";
                      }
                     // Passed as text to an Int parameter, NULL when there is none. A non-numeric
                     // value makes the property insert fail and land in the error list.
-                    sqlcommand22.Parameters["@Sleeps"].Value = pdr["MaxBedsLow"].ToString() == "" ? (object)DBNull.Value : pdr["MaxBedsLow"].ToString();
+                    sqlCommandProperties.Parameters["@Sleeps"].Value = pdr["MaxBedsLow"].ToString() == "" ? (object)DBNull.Value : pdr["MaxBedsLow"].ToString();
                     // Only the exact text "True" sets short breaks. Any other value is stored as
                     // NULL.
                     if (pdr["AllowShortBreaksLow"].ToString() == "True")
-                    { sqlcommand22.Parameters["@ShortBreaks"].Value = "True"; }
+                    { sqlCommandProperties.Parameters["@ShortBreaks"].Value = "True"; }
                     else
                     {
-                        sqlcommand22.Parameters["@ShortBreaks"].Value = DBNull.Value;
+                        sqlCommandProperties.Parameters["@ShortBreaks"].Value = DBNull.Value;
                     }
-                    sqlcommand22.Parameters["@ChangeOverDay"].Value = pdr["PAVAIL"].ToString();
+                    sqlCommandProperties.Parameters["@ChangeOverDay"].Value = pdr["PAVAIL"].ToString();
 
                     // Only "AVAILABLE" maps to Active. Every other status is stored as NULL.
                     if (pdr["PSTATUS"].ToString() == "AVAILABLE")
                     {
-                        sqlcommand22.Parameters["@Status"].Value = "Active";
+                        sqlCommandProperties.Parameters["@Status"].Value = "Active";
                     }
                     else
                     {
-                        sqlcommand22.Parameters["@Status"].Value = DBNull.Value;
+                        sqlCommandProperties.Parameters["@Status"].Value = DBNull.Value;
                     }
-                    sqlcommand22.Parameters["@Directions"].Value = pdr["mDIRECTIONS"].ToString();
+                    sqlCommandProperties.Parameters["@Directions"].Value = pdr["mDIRECTIONS"].ToString();
 
                     if (PCONELECT != null)
                     {
-                        sqlcommand22.Parameters["@UtilityProvider1"].Value = "Electricity";
+                        sqlCommandProperties.Parameters["@UtilityProvider1"].Value = "Electricity";
                     }
                     else
                     {
-                        sqlcommand22.Parameters["@UtilityProvider1"].Value = DBNull.Value;
+                        sqlCommandProperties.Parameters["@UtilityProvider1"].Value = DBNull.Value;
                     }
 
                     if (PCONGAS != null)
                     {
-                        sqlcommand22.Parameters["@UtilityProvider2"].Value = "Gas";
+                        sqlCommandProperties.Parameters["@UtilityProvider2"].Value = "Gas";
 
                     }
                     else
                     {
-                        sqlcommand22.Parameters["@UtilityProvider2"].Value = DBNull.Value;
+                        sqlCommandProperties.Parameters["@UtilityProvider2"].Value = DBNull.Value;
                     }
 
                     if (PCONWATER != null)
                     {
-                        sqlcommand22.Parameters["@UtilityProvider3"].Value = "Water";
+                        sqlCommandProperties.Parameters["@UtilityProvider3"].Value = "Water";
                     }
                     else
                     {
-                        sqlcommand22.Parameters["@UtilityProvider3"].Value = DBNull.Value;
+                        sqlCommandProperties.Parameters["@UtilityProvider3"].Value = DBNull.Value;
 
                     }
                     if (PCONSEW != null)
                     {
-                        sqlcommand22.Parameters["@UtilityProvider4"].Value = "Sewage";
+                        sqlCommandProperties.Parameters["@UtilityProvider4"].Value = "Sewage";
                     }
                     else
                     {
-                        sqlcommand22.Parameters["@UtilityProvider4"].Value = DBNull.Value;
+                        sqlCommandProperties.Parameters["@UtilityProvider4"].Value = DBNull.Value;
                     }
                     // The same band id from GetPriceBandID goes to every property. It is null if
                     // that call failed.
-                    sqlcommand22.Parameters["@PriceBand"].Value = tempPriceBandsID;
-                    sqlcommand22.Parameters["@Rating"].Value = pdr["ETBRating"];
+                    sqlCommandProperties.Parameters["@PriceBand"].Value = tempPriceBandsID;
+                    sqlCommandProperties.Parameters["@Rating"].Value = pdr["ETBRating"];
                     if (vPCLEANER == null)
                     {
-                        sqlcommand22.Parameters["@PropClean"].Value =  DBNull.Value;
+                        sqlCommandProperties.Parameters["@PropClean"].Value =  DBNull.Value;
                     }
                     else
                     {
-                        sqlcommand22.Parameters["@PropClean"].Value = vPCLEANER;
+                        sqlCommandProperties.Parameters["@PropClean"].Value = vPCLEANER;
                     }
                     if (vPCARETAKER == null)
                     {
-                        sqlcommand22.Parameters["@PropCareTaker"].Value = DBNull.Value;
+                        sqlCommandProperties.Parameters["@PropCareTaker"].Value = DBNull.Value;
 
                     }
                     else
                     {
-                        sqlcommand22.Parameters["@PropCareTaker"].Value = vPCARETAKER;
+                        sqlCommandProperties.Parameters["@PropCareTaker"].Value = vPCARETAKER;
                     }
-                    sqlcommand22.Parameters["@CreatedBy"].Value = "HLS Importer";
-                    sqlcommand22.Parameters["@CreatedDate"].Value = DateTime.Now;
+                    sqlCommandProperties.Parameters["@CreatedBy"].Value = "HLS Importer";
+                    sqlCommandProperties.Parameters["@CreatedDate"].Value = DateTime.Now;
 
                     try
                     {
                         sqlconnection.Close();
                         sqlconnection.Open();
-                        sqlcommand22.ExecuteNonQuery();
+                        sqlCommandProperties.ExecuteNonQuery();
                         sqlconnection.Close();
                         recCount += 1;
                     }
