@@ -207,9 +207,9 @@ namespace ImportData
             cmdsave.Parameters.Add("@Notes",  SqlDbType.VarChar, 200);
             cmdsave.Parameters.Add("@CreatedBy", SqlDbType.VarChar, 50);
             cmdsave.Parameters.Add("@CreatedDate", SqlDbType.DateTime, 20);
-            int temprownr = 0;
-            int temprownr2 = 0;
-            string errorname = "";
+            int recCount = 0;
+            int errorCount = 0;
+            string errList = "";
             foreach (DataRow row in this.tblTENANTS.Rows)
             {
                 queryDateTime = row["TADDED"].ToString();
@@ -276,20 +276,20 @@ namespace ImportData
                     cnn1.Open();
                     cmdsave.ExecuteNonQuery();
                     cnn1.Close();
-                    temprownr++;
+                    recCount++;
                 }
                 catch
                 {
                     string temp2 = "Name: " + row["TNAME"].ToString() + "\tSalutation:" + row["TSALU"].ToString();
-                    errorname += temp2 + "\r\n";
+                    errList += temp2 + "\r\n";
                     this.ErrorOccured = true;
-                    temprownr2++;
+                    errorCount++;
                 }
             }
-            this.LogText += temprownr + " records out of " + this.tblTENANTS.Rows.Count + " added.\r\n";
-            if (temprownr2 > 0)
+            this.LogText += recCount + " records out of " + this.tblTENANTS.Rows.Count + " added.\r\n";
+            if (errorCount > 0)
             {
-                this.LogText += "The following " + temprownr2 + " records could not be added.\r\n" + errorname;
+                this.LogText += "The following " + errorCount + " records could not be added.\r\n" + errList;
             }
         }
         /// <summary>
@@ -409,9 +409,9 @@ namespace ImportData
             cmdsave.Parameters.Add("@CreatedBy", SqlDbType.VarChar, 64);
             cmdsave.Parameters.Add("@CreatedDate", SqlDbType.DateTime, 20);
 
-            int temprownr = 0;
-            int temprownr2 = 0;
-            string errorname = "";
+            int recCount = 0;
+            int errorCount = 0;
+            string errList = "";
             foreach (DataRow row in this.tblCONTRACT.Rows)
             {
                 string tempTradeSpecialty = null;
@@ -476,22 +476,22 @@ namespace ImportData
                     cnn1.Open();
                     cmdsave.ExecuteNonQuery();
                     cnn1.Close();
-                    temprownr++;
+                    recCount++;
                 }
                 catch
                 {
                     // Failed rows are not retried. Only their names go into the log, and the loop
                     // carries on with the next contractor.
                     string temp2 = "Company Name: " + row["CCO_NAME"].ToString() + "\tFull Name:" + row["CNAME"].ToString();
-                    errorname += temp2 + "\r\n";
+                    errList += temp2 + "\r\n";
                     this.ErrorOccured = true;
-                    temprownr2++;
+                    errorCount++;
                 }
             }
-            this.LogText += temprownr + " records out of " + this.tblCONTRACT.Rows.Count + " added.\r\n";
-            if (temprownr2 > 0)
+            this.LogText += recCount + " records out of " + this.tblCONTRACT.Rows.Count + " added.\r\n";
+            if (errorCount > 0)
             {
-                this.LogText += "The following " + temprownr2 + " records could not be added.\r\n" + errorname;
+                this.LogText += "The following " + errorCount + " records could not be added.\r\n" + errList;
             }
         }        
         /// <summary>
@@ -560,9 +560,9 @@ namespace ImportData
             cmdsave2.Parameters.Add("@Trade", SqlDbType.VarChar, 64);
             cmdsave2.Parameters.Add("@CreatedBy", SqlDbType.VarChar, 64);
             cmdsave2.Parameters.Add("@CreatedDate", SqlDbType.DateTime, 20);
-            int temprownr = 0;
-            int temprownr2 = 0;
-            string errorname = "";
+            int recCount = 0;
+            int errorCount = 0;
+            string errList = "";
             foreach (DataRow row in this.tblLAND_INF.Rows)
             {
                 string LCCODE1 = null;
@@ -808,23 +808,23 @@ namespace ImportData
                     cnn1.Open();
                     cmdsave.ExecuteNonQuery();
                     cnn1.Close();
-                    temprownr++;
+                    recCount++;
                 }
                 catch
                 {
 
                     string temp4 = "Name:" + row["LNAME"].ToString() + "Salutation:" + row["LSALU"].ToString();
-                    errorname += temp4 + "\r\n";
+                    errList += temp4 + "\r\n";
                     this.ErrorOccured = true;
-                    temprownr2++;
+                    errorCount++;
                 }
 
             }
             // The counts cover owner rows only. Failed provider links do not appear here.
-            this.LogText += temprownr + " records out of " + this.tblLAND_INF.Rows.Count +" added.\r\n";
-            if (temprownr2 > 0)
+            this.LogText += recCount + " records out of " + this.tblLAND_INF.Rows.Count +" added.\r\n";
+            if (errorCount > 0)
             {
-                this.LogText += "The following " + temprownr2 + " records could not be added.\r\n" + errorname;
+                this.LogText += "The following " + errorCount + " records could not be added.\r\n" + errList;
             }
         }
         private void LoadtblEnumPropertyTypes()
@@ -910,9 +910,9 @@ namespace ImportData
             cmdsave2.Parameters.Add("@CreatedBy", SqlDbType.VarChar, 64);
             cmdsave2.Parameters.Add("@CreatedDate", SqlDbType.DateTime, 20);
 
-            int temprownr = 0;
-            int temprownr2 = 0;
-            string errorname = "";
+            int recCount = 0;
+            int errorCount = 0;
+            string errList = "";
             foreach (DataRow row in this.tblPROP_INF.Rows)
             {
                 string CCode1CompanyName = null;
@@ -1150,15 +1150,15 @@ namespace ImportData
                     cnn1.Open();
                     cmdsave.ExecuteNonQuery();
                     cnn1.Close();
-                    temprownr++;
+                    recCount++;
                 }
                 catch
                 {
 
                     string temp2 = "Ref No:" + row["PCODE"].ToString();
-                    errorname += temp2 + "\r\n";
+                    errList += temp2 + "\r\n";
                     this.ErrorOccured = true;
-                    temprownr2++;
+                    errorCount++;
                     // The next property of this year gets the same number, so nothing of this one
                     // is recorded under it.
                     tmptblPROP_INF.Rows.Remove(row1);
@@ -1323,10 +1323,10 @@ namespace ImportData
                                
             }
             // The counts cover property rows only. Link failures only raise a message box.
-            this.LogText += temprownr + " records out of " + this.tblPROP_INF.Rows.Count + " added.\r\n";
-            if (temprownr2 > 0)
+            this.LogText += recCount + " records out of " + this.tblPROP_INF.Rows.Count + " added.\r\n";
+            if (errorCount > 0)
             {
-                this.LogText += "The following " + temprownr2 + " records could not be added.\r\n" + errorname;
+                this.LogText += "The following " + errorCount + " records could not be added.\r\n" + errList;
             }
             
         }   
@@ -1430,9 +1430,9 @@ namespace ImportData
             cmdsave2.Parameters.Add("@EventType", SqlDbType.VarChar, 200);
             cmdsave2.Parameters.Add("@EventBy", SqlDbType.VarChar, 50); 
 
-            int temprownr = 0;
-            int temprownr2 = 0;
-            string errorname = "";
+            int recCount = 0;
+            int errorCount = 0;
+            string errList = "";
             // Each diary row becomes one history. Any of the four references that fail to resolve
             // is stored as NULL rather than causing the row to be skipped.
             foreach (DataRow row in this.tblDAIRY.Rows)
@@ -1508,20 +1508,20 @@ namespace ImportData
                     cnn1.Open();
                     cmdsave2.ExecuteNonQuery();
                     cnn1.Close();
-                    temprownr++;
+                    recCount++;
                 }
                 catch
                 {
                     string temp4 = "Event Time:" + row["DATE"].ToString() + "\tEvent Type:" + row["EVENT"].ToString()+ "\r\n";
-                    errorname += temp4 + "\r\n";
+                    errList += temp4 + "\r\n";
                     this.ErrorOccured = true;
-                    temprownr2++;
+                    errorCount++;
                 }
             }
-            this.LogText += temprownr + " records out of " + this.tblDAIRY.Rows.Count + " added.\r\n";
-            if (temprownr2 > 0)
+            this.LogText += recCount + " records out of " + this.tblDAIRY.Rows.Count + " added.\r\n";
+            if (errorCount > 0)
             {
-                this.LogText += "The following " + temprownr2 + " records could not be added.\r\n" + errorname;
+                this.LogText += "The following " + errorCount + " records could not be added.\r\n" + errList;
             }            
             
         }
@@ -1542,9 +1542,9 @@ namespace ImportData
             cmdsave2.Parameters.Add("@EventType", SqlDbType.VarChar, 200);
             cmdsave2.Parameters.Add("@EventBy", SqlDbType.VarChar, 50); 
 
-            int temprownr = 0;
-            int temprownr2 = 0;
-            string errorname = "";
+            int recCount = 0;
+            int errorCount = 0;
+            string errList = "";
             // Every diary row is inserted, including rows with no tenant match. Those rows get a
             // NULL HolidayMakerRefNo.
             foreach (DataRow row in this.tblDAIRY.Rows)
@@ -1575,20 +1575,20 @@ namespace ImportData
                     cnn1.Open();
                     cmdsave2.ExecuteNonQuery();
                     cnn1.Close();
-                    temprownr++;
+                    recCount++;
                 }
                 catch
                 {
                     string temp4 = "Event Time:" + row["DATE"].ToString() + "\tEvent Type:" + row["EVENT"].ToString() + "\r\n";
-                    errorname += temp4 + "\r\n";
+                    errList += temp4 + "\r\n";
                     this.ErrorOccured = true;
-                    temprownr2++;
+                    errorCount++;
                 }
             }
-            this.LogText += temprownr + " records out of " + this.tblDAIRY.Rows.Count + " added.\r\n";
-            if (temprownr2 > 0)
+            this.LogText += recCount + " records out of " + this.tblDAIRY.Rows.Count + " added.\r\n";
+            if (errorCount > 0)
             {
-                this.LogText += "The following " + temprownr2 + " records could not be added.\r\n" + errorname;
+                this.LogText += "The following " + errorCount + " records could not be added.\r\n" + errList;
             }
 
         }
