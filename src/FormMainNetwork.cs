@@ -1123,7 +1123,7 @@ namespace ImportData
                     cmdsave.Parameters["@UtilityProvider4"].Value = DBNull.Value;
                 }
                 // Every imported property gets the same band: the one found or created by
-                // GetPriceBandID before the import began. It is null if that lookup failed.
+                // GetPriceBandID before the import began. No import begins if that lookup failed.
                 cmdsave.Parameters["@PriceBand"].Value =this.tempPriceBandsID;
                 cmdsave.Parameters["@Rating"].Value =row["ETBRating"];
                 if (PropertyRefNo == null)
@@ -1848,6 +1848,12 @@ namespace ImportData
                 {
                     // One price band is fetched or created once the file checks have passed.
                     this.tempPriceBandsID = GetPriceBandID();
+                    if (this.tempPriceBandsID == null)
+                    {
+                        FormProgress.IsWorkDone = true;
+                        this.Focus();
+                        return;
+                    }
                     if (rdbHolidayMaker.Checked == true)
                     {
                         StepOne = tblTENANTSValidation();

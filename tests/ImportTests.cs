@@ -183,23 +183,33 @@ namespace ImportData.Tests
             Assert.AreEqual(0, Harness.Query("SELECT * FROM tblHolidayMakers").Rows.Count);
         }
 
-        [Test]
-        public void FormMain_SaysSoWhenSqlServerCannotBeReached()
+        [TestCase(false)]
+        [TestCase(true)]
+        public void Import_SaysSoAndStopsWhenSqlServerCannotBeReached(bool network)
         {
             Harness.StopServer();
             try
             {
-                using (var window = new Window(false))
+                using (var window = new Window(network))
                 {
                     window.Browse("import.mdb");
                     window.Import("rdbHolidayMaker");
-                    CollectionAssert.AreEqual(new[] { "Connection to Holiday Maker Database Failed" }, window.Messages);
+                    if (network)
+                    {
+                        // FormMainNetwork shows SqlClient's own error 40: no connection could be opened.
+                        StringAssert.Contains("error: 40", window.Messages.Single());
+                    }
+                    else
+                    {
+                        CollectionAssert.AreEqual(new[] { "Connection to Holiday Maker Database Failed" }, window.Messages);
+                    }
                 }
             }
             finally
             {
                 Harness.StartServer();
             }
+            Assert.AreEqual(0, Harness.Query("SELECT * FROM tblHolidayMakers").Rows.Count);
         }
 
         [Test]
